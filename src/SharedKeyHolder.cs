@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Component that only carries a clip name on a GameObject.
+/// </summary>
+public class SharedKeyHolder : MonoBehaviour
+{
+    public string clipName;
+}
