@@ -685,7 +685,7 @@ public class Jukebox : MonoBehaviour
                     tmpSong.cover = www.texture;
 
                     tmpSong.averageColor = MainMenu.current.AverageColorFromTexture(tmpSong.cover, 1f); //Get average color for UI use. 
-                    cachedCovers.Add(tmpSong.albumName, tmpSong.cover);
+                    cachedCovers[tmpSong.albumName] = tmpSong.cover;
                 }
                 else
                 {

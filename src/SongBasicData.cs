@@ -1,0 +1,7 @@
+[System.Serializable]
+public class SongBasicData
+{
+    public string songName;
+    public string artistName;
+    public string albumName;
+}

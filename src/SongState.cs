@@ -1,0 +1,7 @@
+public enum SongState
+{
+    NotLoaded,
+    Loading,
+    Loaded,
+    Error
+}
