@@ -383,7 +383,7 @@ public class MainMenu : MonoBehaviour
                 }
             }
         }
-        else
+        else if (currentLyric >= 0)
         {
             currentLyricsDisplay.text = currentSongLyrics.lyrics[currentLyric].lyric.Replace("(", "<alpha=#99>(").Replace(")", ")<alpha=#FF>");
             if (currentLyric + 1 < currentSongLyrics.lyrics.Count)
@@ -724,6 +724,8 @@ public class MainMenu : MonoBehaviour
             Debug.LogError("[SETTINGS] 'EventSystem.current' is null.");
             return;
         }
+
+        EventSystem.current.SetSelectedGameObject(tabs[currentSection].tabButton.gameObject);
     }
 
     public void SelectCurrentTabFirstSelection()
@@ -733,6 +735,8 @@ public class MainMenu : MonoBehaviour
             Debug.LogError("[SETTINGS] 'EventSystem.current' is null.");
             return;
         }
+
+        EventSystem.current.SetSelectedGameObject(tabs[currentSection].firstSelectedButton);
     }
 
     public void EnterTab()

@@ -14,6 +14,14 @@ static class Harness
 {
     static readonly Dictionary<float, byte[]> tones = new Dictionary<float, byte[]>();
     public static readonly List<(string message, LogType type)> logs = new List<(string, LogType)>();
+    /// <summary>A UDP port that is free on this machine, for the game's discovery.</summary>
+    public static readonly int port = FreePort();
+
+    static int FreePort()
+    {
+        using var udp = new System.Net.Sockets.UdpClient(0);
+        return ((System.Net.IPEndPoint)udp.Client.LocalEndPoint).Port;
+    }
 
     static Harness()
     {
@@ -67,13 +75,16 @@ static class Harness
     /// Starts the game as a later run does, the songs folder kept in the preferences, and runs it
     /// until every song button has ended loading.
     /// </summary>
-    public static GameScene Start(string library, bool manualControl = false, int port = 47777)
+    public static GameScene Start(string library, bool manualControl = false, string dataPath = null)
     {
         Engine.Reset();
         logs.Clear();
-        Application.persistentDataPath = TempFolder();
-        JSONPlayerPrefs.SetString("SongsFolder", library);
-        JSONPlayerPrefs.Save();
+        Application.persistentDataPath = dataPath ?? TempFolder();
+        if (library != null)
+        {
+            JSONPlayerPrefs.SetString("SongsFolder", library);
+            JSONPlayerPrefs.Save();
+        }
 
         var scene = GameScene.Build(port, manualControl);
         scene.Activate();
@@ -88,6 +99,7 @@ static class Harness
         {
             Assert.True(t < seconds, "Timed out");
             Engine.Frame(Engine.Step);
+            System.Threading.Thread.Sleep(1);
         }
     }
 

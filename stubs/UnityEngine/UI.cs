@@ -73,7 +73,7 @@ namespace UnityEngine.EventSystems
                     Execute(() => handler.OnSelect(eventData));
         }
 
-        static void Execute(System.Action handler)
+        internal static void Execute(System.Action handler)
         {
             try
             {
@@ -226,7 +226,7 @@ namespace UnityEngine.Windows.Speech
         {
             foreach (var recognizer in recognizers.ToList())
                 if (recognizer.IsRunning && recognizer.keywords.Contains(phrase))
-                    recognizer.OnPhraseRecognized?.Invoke(new PhraseRecognizedEventArgs { text = phrase });
+                    EventSystem.Execute(() => recognizer.OnPhraseRecognized?.Invoke(new PhraseRecognizedEventArgs { text = phrase }));
         }
     }
 }
