@@ -85,8 +85,14 @@ public class LibraryTests
         Assert.Same(song.song, scene.music.AudioSource().clip);
         Assert.True(Field<Button>(jukebox, "singInstrumentalBTN").interactable);
 
+        var scroll = Field<ScrollRectListAutoScroll>(jukebox, "autoScroller").GetComponent<ScrollRect>();
+        Engine.Frame(Engine.Step);
+        float position = scroll.verticalNormalizedPosition;
+
         SongButton.preventPlayOnSelect = true;
         jukebox.EventSystemSelectSongButton(jukebox.GetSongIndexByName("Dos"));
+        Engine.Frame(Engine.Step);
+        Assert.Equal(1 - position, scroll.verticalNormalizedPosition);
         Assert.Same(song.song, scene.music.AudioSource().clip);
         Assert.False(Field<Button>(jukebox, "singInstrumentalBTN").interactable);
         Assert.Equal(0, Field<GameObject[]>(jukebox, "difficultyStars").Count(s => s.activeSelf));
