@@ -38,7 +38,6 @@ namespace UnityEngine
         public static void Frame(float step)
         {
             frameCount++;
-            Time.unscaledDeltaTime = step;
             Time.deltaTime = step * Time.timeScale;
             Time.time += Time.deltaTime;
             keysDown = keysPressed;

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -139,10 +138,7 @@ namespace UnityEngine.UI
         public Animator animator => GetComponent<Animator>();
     }
 
-    public class Button : Selectable
-    {
-        public UnityEvent onClick { get; } = new UnityEvent();
-    }
+    public class Button : Selectable { }
 
     public class ScrollRect : UIBehaviour
     {
