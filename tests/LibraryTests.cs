@@ -186,6 +186,17 @@ public class LibraryTests
     }
 
     [Fact]
+    public void LoadsTheSongThatPlaysInTheBackgroundAtTheSameTime()
+    {
+        string library = TempFolder(), name = System.Guid.NewGuid().ToString();
+        AddSong(library, name, Data(name, "Ana"));
+        var scene = Start(library);
+
+        Assert.Equal(SongState.Loaded, Buttons(scene)[0].CurrentState);
+        Assert.True(scene.music.AudioSource().isPlaying);
+    }
+
+    [Fact]
     public void OpenInFileBrowserReturnsQuietlyWithoutAFileBrowser()
     {
         Jukebox.OpenInFileBrowser(TempFolder());
