@@ -19,16 +19,9 @@ while (!Engine.quit && (line = Console.ReadLine()) != null)
     string[] parts = line.Split(' ', 2);
     string argument = parts.Length > 1 ? parts[1] : null;
 
+    // Game time passes as real time does, so that work on other threads keeps pace with it.
     if (parts[0] == "wait")
-    {
-        // Game time passes as real time does, so that work on other threads keeps pace with it.
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        for (int frame = 1; frame <= Mathf.RoundToInt(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture) / Engine.Step) && !Engine.quit; frame++)
-        {
-            Engine.Frame(Engine.Step);
-            System.Threading.Thread.Sleep(Math.Max(0, (int)(frame * Engine.Step * 1000 - clock.ElapsedMilliseconds)));
-        }
-    }
+        Engine.Run(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture), realTime: true);
     else if (parts[0] == "key")
         Engine.PressKey(Enum.Parse<KeyCode>(argument));
     else if (parts[0] == "say")

@@ -29,10 +29,16 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => keysPressed.Add(key);
         public static void Say(string phrase) => Windows.Speech.KeywordRecognizer.Hear(phrase);
 
-        public static void Run(float seconds)
+        /// <summary>Runs the frames of that much game time; in real time, each frame waits for its moment.</summary>
+        public static void Run(float seconds, bool realTime = false)
         {
-            for (int i = 0; i < Mathf.RoundToInt(seconds / Step) && !quit; i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int frame = 1; frame <= Mathf.RoundToInt(seconds / Step) && !quit; frame++)
+            {
                 Frame(Step);
+                if (realTime)
+                    System.Threading.Thread.Sleep(Math.Max(0, (int)(frame * Step * 1000 - clock.ElapsedMilliseconds)));
+            }
         }
 
         public static void Frame(float step)
@@ -102,25 +108,41 @@ namespace UnityEngine
                 Console.WriteLine(line);
         }
 
+        /// <summary>Sets a UI value, printing it when it changes.</summary>
+        internal static void Show<T>(Object owner, ref T field, T value)
+        {
+            if (!Equals(field, value))
+                Screen($"{owner.name}: {value}");
+            field = value;
+        }
+
         #region Messages
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
+        /// <summary>The nearest method of that name with no parameters, looked up once per type.</summary>
+        static MethodInfo Message(Type type, string method)
+        {
+            if (messages.TryGetValue((type, method), out var info))
+                return info;
+            for (var declaring = type; declaring != null && info == null; declaring = declaring.BaseType)
+                info = declaring.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            return messages[(type, method)] = info;
+        }
+
         internal static object Call(Component target, string method)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
+            var info = Message(target.GetType(), method);
+            if (info == null)
+                return null;
+            try
             {
-                var info = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (info == null)
-                    continue;
-                try
-                {
-                    return info.Invoke(target, null);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException);
-                    return null;
-                }
+                return info.Invoke(target, null);
             }
-            return null;
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+                return null;
+            }
         }
 
         internal static void Wake(Component component)

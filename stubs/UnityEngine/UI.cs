@@ -95,12 +95,7 @@ namespace UnityEngine.UI
         public Color color
         {
             get => currentColor;
-            set
-            {
-                if (value != currentColor)
-                    Engine.Screen($"{name}: {value}");
-                currentColor = value;
-            }
+            set => Engine.Show(this, ref currentColor, value);
         }
     }
 
@@ -123,12 +118,7 @@ namespace UnityEngine.UI
         public string text
         {
             get => currentText;
-            set
-            {
-                if (value != currentText)
-                    Engine.Screen($"{name}: {value}");
-                currentText = value;
-            }
+            set => Engine.Show(this, ref currentText, value);
         }
     }
 
