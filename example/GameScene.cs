@@ -102,8 +102,9 @@ public class GameScene
     static FieldInfo Field(object target, string name) =>
         target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
-    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-    static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+    /// <summary>Sets or gets a field of the scene's components, public or not, as the scene holds them.</summary>
+    public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+    public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
 
     /// <summary>
     /// Gives each serialized field left empty what the scene would hold: a new child with the

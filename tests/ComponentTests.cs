@@ -1,20 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
+using static GameScene;
 using static Harness;
 
 /// <summary>Small components and helpers, each built alone.</summary>
 public class ComponentTests
 {
     public static string[] Names() => new[] { "x", "y" };
-
-    static void Set(object o, string name, object value) =>
-        o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 
     static void Near(Color want, Color got) =>
         Assert.True(new[] { want.r - got.r, want.g - got.g, want.b - got.b, want.a - got.a }.Sum(Math.Abs) < 0.05f, $"{want} != {got}");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -88,7 +87,7 @@ static class Harness
 
         var scene = GameScene.Build(port, manualControl);
         scene.Activate();
-        RunUntil(() => Jukebox.isReady && Field<Coroutine>(scene.jukebox, "songLoadCoroutine") == null);
+        RunUntil(() => Jukebox.isReady && GameScene.Get<Coroutine>(scene.jukebox, "songLoadCoroutine") == null);
         Engine.Run(0.5f);
         return scene;
     }
@@ -103,10 +102,7 @@ static class Harness
         }
     }
 
-    public static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
-    public static List<SongButton> Buttons(GameScene scene) => Field<List<SongButton>>(scene.jukebox, "generatedButtons");
+    public static List<SongButton> Buttons(GameScene scene) => GameScene.Get<List<SongButton>>(scene.jukebox, "generatedButtons");
 
     public static SongButton Button(GameScene scene, string songName) =>
         Buttons(scene).Find(b => scene.jukebox.GetSongByIndex(b.CurrentSong).songName == songName);

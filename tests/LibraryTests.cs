@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static GameScene;
 using static Harness;
 
 /// <summary>The song library: Jukebox and its song buttons.</summary>
@@ -32,14 +33,14 @@ public class LibraryTests
         var scene = Start(library);
         var jukebox = scene.jukebox;
 
-        Assert.Equal("5 canciones", Field<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
+        Assert.Equal("5 canciones", Get<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
         Assert.Equal(SongState.Loaded, Button(scene, "Uno").CurrentState);
         Assert.Equal(SongState.Loaded, Button(scene, "Dos").CurrentState);
         Assert.Equal(3, Buttons(scene).Count(b => b.CurrentState == SongState.Error));
 
         var uno = Button(scene, "Uno");
-        Assert.Equal("Uno", Field<TextMeshProUGUI>(uno, "songNameDisplay").text);
-        Assert.Equal("Ana", Field<TextMeshProUGUI>(uno, "artistNameDisplay").text);
+        Assert.Equal("Uno", Get<TextMeshProUGUI>(uno, "songNameDisplay").text);
+        Assert.Equal("Ana", Get<TextMeshProUGUI>(uno, "artistNameDisplay").text);
 
         var song = jukebox.GetSongByName("Uno");
         Assert.Equal(new[] { "Invitado" }, song.guestArtists);
@@ -70,22 +71,22 @@ public class LibraryTests
         jukebox.EventSystemSelectSongButton(uno);
 
         Assert.Equal(uno, jukebox.currentSelectedSong);
-        Assert.Equal("BPM: 120", Field<TextMeshProUGUI>(jukebox, "bpmDisplay").text);
-        Assert.Equal("Duración: 0:02", Field<TextMeshProUGUI>(jukebox, "lengthDisplay").text);
-        Assert.Equal("Género: Pop", Field<TextMeshProUGUI>(jukebox, "genreDisplay").text);
-        Assert.Equal(song.GetArtists(), Field<TextMeshProUGUI>(jukebox, "artistDisplay").text);
+        Assert.Equal("BPM: 120", Get<TextMeshProUGUI>(jukebox, "bpmDisplay").text);
+        Assert.Equal("Duración: 0:02", Get<TextMeshProUGUI>(jukebox, "lengthDisplay").text);
+        Assert.Equal("Género: Pop", Get<TextMeshProUGUI>(jukebox, "genreDisplay").text);
+        Assert.Equal(song.GetArtists(), Get<TextMeshProUGUI>(jukebox, "artistDisplay").text);
         Assert.Contains("Invitado", song.GetArtists());
-        Assert.Equal("Álbum Uno", Field<TextMeshProUGUI>(jukebox, "albumDisplay").text);
-        Assert.Equal("2024", Field<TextMeshProUGUI>(jukebox, "releaseDateDisplay").text);
-        Assert.Same(song.cover, Field<RawImage>(jukebox, "coverDisplay").texture);
-        Assert.Equal(3, Field<GameObject[]>(jukebox, "difficultyStars").Count(s => s.activeSelf));
+        Assert.Equal("Álbum Uno", Get<TextMeshProUGUI>(jukebox, "albumDisplay").text);
+        Assert.Equal("2024", Get<TextMeshProUGUI>(jukebox, "releaseDateDisplay").text);
+        Assert.Same(song.cover, Get<RawImage>(jukebox, "coverDisplay").texture);
+        Assert.Equal(3, Get<GameObject[]>(jukebox, "difficultyStars").Count(s => s.activeSelf));
         Assert.InRange(song.averageColor.r, 0.7f, 0.85f);
-        Assert.Equal(song.averageColor, Field<Image>(jukebox, "songInfoBGGradient").color);
-        Assert.Equal(song.averageColor, Field<Image>(jukebox, "songInfoSeparator").color);
+        Assert.Equal(song.averageColor, Get<Image>(jukebox, "songInfoBGGradient").color);
+        Assert.Equal(song.averageColor, Get<Image>(jukebox, "songInfoSeparator").color);
         Assert.Same(song.song, scene.music.AudioSource().clip);
-        Assert.True(Field<Button>(jukebox, "singInstrumentalBTN").interactable);
+        Assert.True(Get<Button>(jukebox, "singInstrumentalBTN").interactable);
 
-        var scroll = Field<ScrollRectListAutoScroll>(jukebox, "autoScroller").GetComponent<ScrollRect>();
+        var scroll = Get<ScrollRectListAutoScroll>(jukebox, "autoScroller").GetComponent<ScrollRect>();
         Engine.Frame(Engine.Step);
         float position = scroll.verticalNormalizedPosition;
 
@@ -94,8 +95,8 @@ public class LibraryTests
         Engine.Frame(Engine.Step);
         Assert.Equal(1 - position, scroll.verticalNormalizedPosition);
         Assert.Same(song.song, scene.music.AudioSource().clip);
-        Assert.False(Field<Button>(jukebox, "singInstrumentalBTN").interactable);
-        Assert.Equal(0, Field<GameObject[]>(jukebox, "difficultyStars").Count(s => s.activeSelf));
+        Assert.False(Get<Button>(jukebox, "singInstrumentalBTN").interactable);
+        Assert.Equal(0, Get<GameObject[]>(jukebox, "difficultyStars").Count(s => s.activeSelf));
     }
 
     [Fact]
@@ -116,7 +117,7 @@ public class LibraryTests
         Assert.All(Buttons(scene), b => Assert.True(b.gameObject.activeSelf));
 
         jukebox.SelectSearchBar();
-        var searchBar = Field<Zalvoria_InputField>(jukebox, "searchBar");
+        var searchBar = Get<Zalvoria_InputField>(jukebox, "searchBar");
         Assert.Same(searchBar.gameObject, EventSystem.current.currentSelectedGameObject);
         Assert.True(searchBar.isFocused);
     }
@@ -163,9 +164,9 @@ public class LibraryTests
         string broken = AddSong(library, "Rota", Data("Rota", "Nadie"), cover: false);
         var scene = Start(library);
         var jukebox = scene.jukebox;
-        var warning = Field<GameObject>(jukebox, "corruptSongWarnHolder");
+        var warning = Get<GameObject>(jukebox, "corruptSongWarnHolder");
 
-        Assert.Equal("1 canción", Field<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
+        Assert.Equal("1 canción", Get<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
         Assert.Equal(SongState.Error, Buttons(scene)[0].CurrentState);
 
         jukebox.OpenCorruptSongFolder();
@@ -174,15 +175,15 @@ public class LibraryTests
         warning.SetActive(true);
         jukebox.SkipCorruptSong();
         Assert.False(warning.activeSelf);
-        Assert.Contains("Rota", Field<System.Collections.Generic.List<string>>(jukebox, "songsToSkipFromLoad"));
+        Assert.Contains("Rota", Get<System.Collections.Generic.List<string>>(jukebox, "songsToSkipFromLoad"));
 
         jukebox.DeleteCorruptSongFolder();
         Assert.False(Directory.Exists(broken));
         var toast = Object.FindObjectsOfType<ToastNotification>(true)[0];
-        Assert.Equal("Canción ELIMINADA", Field<TextMeshProUGUI>(toast, "messageDisplay").text);
-        Assert.True(Field<GameObject>(toast, "holder").activeSelf);
+        Assert.Equal("Canción ELIMINADA", Get<TextMeshProUGUI>(toast, "messageDisplay").text);
+        Assert.True(Get<GameObject>(toast, "holder").activeSelf);
         Engine.Run(4);
-        Assert.False(Field<GameObject>(toast, "holder").activeSelf);
+        Assert.False(Get<GameObject>(toast, "holder").activeSelf);
     }
 
     [Fact]

@@ -11,6 +11,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
+using static GameScene;
 using static Harness;
 
 /// <summary>The main menu and the karaoke: MainMenu, LyricsSync and what they call.</summary>
@@ -43,7 +44,7 @@ public class MainMenuTests
         return JsonUtility.FromJson<DiscoveryResponse>(Encoding.UTF8.GetString(client.Receive(ref from))).presence;
     }
 
-    static string Text(GameScene scene, string field) => Field<TextMeshProUGUI>(scene.mainMenu, field).text;
+    static string Text(GameScene scene, string field) => Get<TextMeshProUGUI>(scene.mainMenu, field).text;
 
     [Fact]
     public void FirstRunAsksForTheSongsFolderAndLaterRunsKeepIt()
@@ -61,7 +62,7 @@ public class MainMenuTests
         Assert.Equal("En el Menú Principal", Presence());
         var song = scene.jukebox.availableSongs[0];
         Assert.True(scene.music.AudioSource().isPlaying);
-        Assert.Equal(song.averageColor, Field<Image>(scene.jukebox, "songInfoSeparator").color);
+        Assert.Equal(song.averageColor, Get<Image>(scene.jukebox, "songInfoSeparator").color);
 
         Console.SetIn(new StringReader(""));
         scene = Start(null, dataPath: data);
@@ -73,7 +74,7 @@ public class MainMenuTests
     {
         var scene = StartLibrary(out _);
         int started = 0;
-        Field<UnityEvent>(scene.mainMenu, "onStart").AddListener(() => started++);
+        Get<UnityEvent>(scene.mainMenu, "onStart").AddListener(() => started++);
         var music = scene.music.AudioSource();
         float time = music.time;
 
@@ -81,7 +82,7 @@ public class MainMenuTests
         scene.mainMenu.StartGame();
 
         Assert.Equal(1, started);
-        int chosen = Field<int>(scene.mainMenu, "chosenRandomSong");
+        int chosen = Get<int>(scene.mainMenu, "chosenRandomSong");
         Assert.Same(Buttons(scene).Find(b => b.CurrentSong == chosen).gameObject, EventSystem.current.currentSelectedGameObject);
         Assert.Equal(chosen, scene.jukebox.currentSelectedSong);
         Assert.Equal(time, music.time);
@@ -99,16 +100,16 @@ public class MainMenuTests
 
         Assert.Same(song.instrumentalTrack, scene.music.AudioSource().clip);
         Assert.Equal("Cantando Ana - Uno", Presence());
-        Assert.NotNull(Field<AudioSource>(scene.mainMenu, "microphoneAudioSource").clip);
+        Assert.NotNull(Get<AudioSource>(scene.mainMenu, "microphoneAudioSource").clip);
         Assert.Equal("Hola <alpha=#99>(eco)<alpha=#FF>", Text(scene, "currentLyricsDisplay"));
         Assert.Equal("Adiós", Text(scene, "nextLyricsGhostDisplay"));
         Assert.Equal("", Text(scene, "nextNextLyricsGhostDisplay"));
-        Assert.InRange(Field<Image>(scene.mainMenu, "progressBar").fillAmount, 0.3f, 0.7f);
+        Assert.InRange(Get<Image>(scene.mainMenu, "progressBar").fillAmount, 0.3f, 0.7f);
 
         Engine.Run(4);
-        var playback = Field<AudioSource>(scene.mainMenu, "playbackAudioSource");
+        var playback = Get<AudioSource>(scene.mainMenu, "playbackAudioSource");
         Assert.True(playback.isPlaying);
-        Assert.Same(Field<AudioSource>(scene.mainMenu, "microphoneAudioSource").clip, playback.clip);
+        Assert.Same(Get<AudioSource>(scene.mainMenu, "microphoneAudioSource").clip, playback.clip);
 
         scene.mainMenu.StopMicrophonePlayback();
         Engine.Run(1);
@@ -142,13 +143,13 @@ public class MainMenuTests
         Engine.Run(1);
         Assert.Equal(time, scene.mainMenu.GetCurrentSongTime());
         Assert.False(music.isPlaying);
-        Assert.True(Field<GameObject>(scene.mainMenu, "pauseUI").activeSelf);
+        Assert.True(Get<GameObject>(scene.mainMenu, "pauseUI").activeSelf);
 
         Engine.Say("Continuar");
         Engine.Run(0.25f);
         Assert.True(scene.mainMenu.GetCurrentSongTime() > time);
         Assert.True(music.isPlaying);
-        Assert.False(Field<GameObject>(scene.mainMenu, "pauseUI").activeSelf);
+        Assert.False(Get<GameObject>(scene.mainMenu, "pauseUI").activeSelf);
     }
 
     static void WriteWav(string path)
@@ -180,7 +181,7 @@ public class MainMenuTests
         Engine.Run(8);
 
         scene.mainMenu.SaveMicrophonePlayback();
-        RunUntil(() => !Field<GameObject>(scene.mainMenu, "savingPlaybackWarn").activeSelf);
+        RunUntil(() => !Get<GameObject>(scene.mainMenu, "savingPlaybackWarn").activeSelf);
         Engine.Run(1);
         string file = Directory.GetFiles(home + "/Music/Grabaciones Karaoke").Single();
         Assert.StartsWith("Dos - " + DateTime.Now.Day + "-" + DateTime.Now.Month + "-", Path.GetFileName(file));
@@ -198,7 +199,7 @@ public class MainMenuTests
         scene.mainMenu.StopMicrophonePlayback();
         Engine.Run(1);
         Assert.Single(Directory.GetFiles(home + "/Music/Grabaciones Karaoke"));
-        Assert.NotNull(Field<Coroutine>(Field<BackgroundColor>(scene.mainMenu, "backgroundColor"), "lerpMainColorsCoroutine"));
+        Assert.NotNull(Get<Coroutine>(Get<BackgroundColor>(scene.mainMenu, "backgroundColor"), "lerpMainColorsCoroutine"));
         Environment.SetEnvironmentVariable("MICROPHONE_WAV", null);
     }
 
@@ -206,7 +207,7 @@ public class MainMenuTests
     public void VoiceCommandsActInTheirStates()
     {
         var scene = StartLibrary(out _);
-        var toast = Field<TextMeshProUGUI>(UnityEngine.Object.FindObjectsOfType<ToastNotification>(true)[0], "messageDisplay");
+        var toast = Get<TextMeshProUGUI>(UnityEngine.Object.FindObjectsOfType<ToastNotification>(true)[0], "messageDisplay");
         Engine.Say("Buscar Canción");
         Assert.Null(EventSystem.current.currentSelectedGameObject);
 
@@ -218,7 +219,7 @@ public class MainMenuTests
         Engine.Say("Aleatorio");
         Assert.Contains(EventSystem.current.currentSelectedGameObject, Buttons(scene).Select(b => b.gameObject));
         Engine.Say("Buscar Canción");
-        Assert.Same(Field<Zalvoria_InputField>(scene.jukebox, "searchBar").gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.Same(Get<Zalvoria_InputField>(scene.jukebox, "searchBar").gameObject, EventSystem.current.currentSelectedGameObject);
 
         Engine.Say("uno");
         Engine.Say("Cantar Solo");
@@ -265,10 +266,10 @@ public class MainMenuTests
     {
         var scene = StartLibrary(out _);
         var menu = scene.mainMenu;
-        var sections = Field<TabSection[]>(menu, "sections");
+        var sections = Get<TabSection[]>(menu, "sections");
         int entered = 0;
-        Field<UnityEvent>(menu, "onTabSubmit").AddListener(() => entered++);
-        Field<UnityEvent>(menu, "onEnableTabs").AddListener(() => entered += 10);
+        Get<UnityEvent>(menu, "onTabSubmit").AddListener(() => entered++);
+        Get<UnityEvent>(menu, "onEnableTabs").AddListener(() => entered += 10);
 
         menu.OpenTabForUI("Perfiles");
         Assert.Equal(new[] { false, true, false }, sections.Select(s => s.holder.activeSelf));
@@ -293,7 +294,7 @@ public class MainMenuTests
 
         menu.gameObject.SetActive(false);
         Assert.Equal(new[] { true, false, false }, sections.Select(s => s.holder.activeSelf));
-        Assert.Equal("Canciones", Field<string>(menu, "currentSection"));
+        Assert.Equal("Canciones", Get<string>(menu, "currentSection"));
     }
 
     [Fact]

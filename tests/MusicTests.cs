@@ -1,17 +1,14 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
+using static GameScene;
 using static Harness;
 
 /// <summary>Music and beats (AudioSourceManager, BPMEvent), sound effects (AudioManager).</summary>
 public class MusicTests
 {
-    static void Set(object target, string name, object value) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
     static Song StartSong()
     {
         string lib = TempFolder();

@@ -186,7 +186,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                ((DownloadHandlerAudioClip)downloadHandler).clip = AudioClip.LoadMP3(url.StartsWith("file://") ? url.Substring(7) : url);
+                ((DownloadHandlerAudioClip)downloadHandler).clip = AudioClip.LoadMP3(Engine.LocalPath(url));
             }
             catch (Exception e)
             {

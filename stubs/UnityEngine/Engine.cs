@@ -100,6 +100,9 @@ namespace UnityEngine
             quit = false;
         }
 
+        /// <summary>The file that a loader's URL names: a file:// URL or a plain path.</summary>
+        internal static string LocalPath(string url) => url.StartsWith("file://") ? url.Substring(7) : url;
+
         static Transform Root(Transform transform) => transform.parent == null ? transform : Root(transform.parent);
 
         internal static void Screen(string line)

@@ -59,7 +59,7 @@ namespace UnityEngine
             try
             {
                 texture = new Texture2D(2, 2);
-                if (!texture.LoadImage(File.ReadAllBytes(url.StartsWith("file://") ? url.Substring(7) : url)))
+                if (!texture.LoadImage(File.ReadAllBytes(Engine.LocalPath(url))))
                     error = "Unable to decode the image";
             }
             catch (Exception e)
