@@ -247,7 +247,7 @@ public class Jukebox : MonoBehaviour
         if (File.Exists(availableSongs[index].mainPath + "/lyrics.json"))
             availableSongs[index].lyrics = JsonUtility.FromJson<LyricsHolder>(File.ReadAllText(availableSongs[index].mainPath + "/lyrics.json"));
         else
-            availableSongs[index].vocalsLyrics = new LyricsHolder();
+            availableSongs[index].lyrics = new LyricsHolder();
 
         if (File.Exists(availableSongs[index].mainPath + "/vocals lyrics.json"))
             availableSongs[index].vocalsLyrics = JsonUtility.FromJson<LyricsHolder>(File.ReadAllText(availableSongs[index].mainPath + "/vocals lyrics.json"));
@@ -323,6 +323,10 @@ public class Jukebox : MonoBehaviour
 
         if (songFolders.Length == 0)
         {
+            songsCountDisplay.text = "0 canciones";
+            isReady = true;
+            speechRecognition.InitializeRecognitionEngine();
+            songLoadCoroutine = null;
             yield break;
         }
 
@@ -533,6 +537,10 @@ public class Jukebox : MonoBehaviour
 
         if (songFolders.Length == 0)
         {
+            songsCountDisplay.text = "0 canciones";
+            isReady = true;
+            speechRecognition.InitializeRecognitionEngine();
+            songLoadCoroutine = null;
             yield break;
         }
 
@@ -567,8 +575,15 @@ public class Jukebox : MonoBehaviour
                 errorMessage = "No es posible leer el archivo 'data.txt'";
             }
 
+            if (canIterateSongs == false)
+            {
+                availableSongs.Remove(tmpSong);
+                canIterateSongs = true;
+                continue;
+            }
+
             SongButton tmpSB = Instantiate(songButtonTemplate, songsListDisplay).GetComponent<SongButton>();
-            tmpSB.SetData(i);
+            tmpSB.SetData(availableSongs.Count - 1);
 
             generatedButtons.Add(tmpSB);
 

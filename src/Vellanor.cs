@@ -56,7 +56,7 @@ public class LyricsSync : MonoBehaviour
         if (!mainMenu.manualControl)
             return;
 
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (Input.GetKeyDown(KeyCode.Space) && currentLyric <= lyricsHolder.lyrics.Count)
         {
             if (currentLyric == 0)
             {
@@ -65,7 +65,8 @@ public class LyricsSync : MonoBehaviour
             else
             {
                 lyricsHolder.lyrics[currentLyric - 1].hideAt = mainMenu.GetCurrentSongTime();
-                lyricsHolder.lyrics[currentLyric].showAt = mainMenu.GetCurrentSongTime();
+                if (currentLyric < lyricsHolder.lyrics.Count)
+                    lyricsHolder.lyrics[currentLyric].showAt = mainMenu.GetCurrentSongTime();
             }
 
             currentLyric++;
@@ -196,7 +197,7 @@ public class MainMenu : MonoBehaviour
         // Solicita al usuario que seleccione una carpeta si no se ha establecido aún
         if (string.IsNullOrEmpty(songsFolder))
         {
-            songsFolder = StandaloneFileBrowser.OpenFolderPanel("Selecciona un lugar para guardar y cargar canciones", string.Empty, false)[0];
+            songsFolder = StandaloneFileBrowser.OpenFolderPanel("Selecciona un lugar para guardar y cargar canciones", string.Empty, false).FirstOrDefault();
             JSONPlayerPrefs.SetString("SongsFolder", songsFolder);
             JSONPlayerPrefs.Save();
         }
@@ -210,25 +211,28 @@ public class MainMenu : MonoBehaviour
         // Esperar a que termine el proceso de carga de canciones
         yield return new WaitUntil(() => Jukebox.isReady);
 
-        chosenRandomSong = Jukebox.current.GetRandomSongIndex();
-
-        // Cargar la música de fondo
-        Jukebox.LoadSongFromPath(Jukebox.current.availableSongs[chosenRandomSong].mainPath, (Song song, string error) =>
+        if (Jukebox.current.availableSongs.Count > 0)
         {
-            AudioSourceManager.instrumental.PlaySong(song, true);
-            var interfaces = UniversalFunctions.FindInterface<ISongColorBinder>(true).ToList();
-            foreach (var interf in interfaces)
-            {
-                try
-                {
-                    interf.SetColor(song.averageColor);
-                }
-                catch
-                {
+            chosenRandomSong = Jukebox.current.GetRandomSongIndex();
 
+            // Cargar la música de fondo
+            Jukebox.LoadSongFromPath(Jukebox.current.availableSongs[chosenRandomSong].mainPath, (Song song, string error) =>
+            {
+                AudioSourceManager.instrumental.PlaySong(song, true);
+                var interfaces = UniversalFunctions.FindInterface<ISongColorBinder>(true).ToList();
+                foreach (var interf in interfaces)
+                {
+                    try
+                    {
+                        interf.SetColor(song.averageColor);
+                    }
+                    catch
+                    {
+
+                    }
                 }
-            }
-        });
+            });
+        }
 
         // Evento para detectar lo que digan por el micrófono
         SpeechRecognitionEngine.current.onWordDetection += (word) =>
@@ -383,7 +387,7 @@ public class MainMenu : MonoBehaviour
                 }
             }
         }
-        else if (currentLyric >= 0)
+        else if (currentLyric >= 0 && currentLyric < currentSongLyrics.lyrics.Count)
         {
             currentLyricsDisplay.text = currentSongLyrics.lyrics[currentLyric].lyric.Replace("(", "<alpha=#99>(").Replace(")", ")<alpha=#FF>");
             if (currentLyric + 1 < currentSongLyrics.lyrics.Count)
@@ -444,6 +448,12 @@ public class MainMenu : MonoBehaviour
 
     private IEnumerator _savePlayback()
     {
+        if (playbackAudioSource.clip == null)
+        {
+            ToastNotification.Show("No hay grabación.", ToastNotification.NotificationType.Error);
+            yield break;
+        }
+
         savingPlayback = true;
 
         playbackPathDisplay.text = $"Música/Grabaciones Karaoke/{Jukebox.current.GetCurrentSelectedSong().songName} - {System.DateTime.Now.Day}-{System.DateTime.Now.Month}-{System.DateTime.Now.Year}" +
@@ -458,9 +468,13 @@ public class MainMenu : MonoBehaviour
         chann = playbackAudioSource.clip.channels;
         samp = playbackAudioSource.clip.samples;
 
+        error = null;
         new Thread(new ThreadStart(saveMicroThread)).Start();
 
         yield return new WaitUntil(() => !savingPlayback);
+
+        if (!string.IsNullOrEmpty(error))
+            ToastNotification.Show("No se pudo guardar la grabación.", ToastNotification.NotificationType.Error);
 
         StopMicrophonePlayback();
         savingPlaybackWarn.SetActive(false);
@@ -557,7 +571,7 @@ public class MainMenu : MonoBehaviour
         }
         catch
         {
-
+            microphoneAudioSource.clip = null;
         }
         singing = true;
     }
@@ -668,7 +682,7 @@ public class MainMenu : MonoBehaviour
         microphoneAudioSource.clip = Microphone.Start(Microphone.devices[0], true, Mathf.RoundToInt(GetCurrentSongLength()) + 3, AudioRecorderHz);
         microphoneAudioSource.loop = true;
 
-        while (!(Microphone.GetPosition(null) > 0))
+        while (microphoneAudioSource.clip != null && !(Microphone.GetPosition(Microphone.devices[0]) > 0))
         {
         }
 

@@ -33,10 +33,11 @@ public class LibraryTests
         var scene = Start(library);
         var jukebox = scene.jukebox;
 
-        Assert.Equal("5 canciones", Get<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
+        Assert.Equal("4 canciones", Get<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
         Assert.Equal(SongState.Loaded, Button(scene, "Uno").CurrentState);
         Assert.Equal(SongState.Loaded, Button(scene, "Dos").CurrentState);
-        Assert.Equal(3, Buttons(scene).Count(b => b.CurrentState == SongState.Error));
+        Assert.Equal(2, Buttons(scene).Count(b => b.CurrentState == SongState.Error));
+        Assert.Equal(-1, jukebox.GetSongIndexFromVoiceCommand("nada"));
 
         var uno = Button(scene, "Uno");
         Assert.Equal("Uno", Get<TextMeshProUGUI>(uno, "songNameDisplay").text);
@@ -57,6 +58,19 @@ public class LibraryTests
         SpeechRecognitionEngine.current.onWordDetection += word => heard = word;
         Engine.Say("dos de Beto");
         Assert.Equal("dos de Beto", heard);
+    }
+
+    [Fact]
+    public void StartsWithAnEmptySongsFolder()
+    {
+        var scene = Start(TempFolder());
+
+        Assert.Equal("0 canciones", Get<TextMeshProUGUI>(scene.jukebox, "songsCountDisplay").text);
+        Assert.DoesNotContain(logs, l => l.type == LogType.Exception);
+        scene.mainMenu.StartGame();
+        Engine.Say("Abandonar Karaoke");
+        Engine.Run(2);
+        Assert.True(Engine.quit);
     }
 
     [Fact]

@@ -34,6 +34,10 @@ public class StartTests
         Environment.SetEnvironmentVariable("HOME", Harness.TempFolder());
         Environment.SetEnvironmentVariable("DISCOVERY_PORT", Harness.port.ToString());
 
+        string cancelled = RunStart("", "wait 2", "MainMenu.QuitApp", "wait 3");
+        Assert.DoesNotContain("Exception", cancelled);
+        Assert.EndsWith("SongsList > FadeOut" + Environment.NewLine, cancelled);
+
         string first = RunStart(library, "wait 2", "MainMenu.StartGame", "Jukebox.SearchSong dos", "Nada.Hacer",
             "MainMenu.QuitApp", "wait 3", "MainMenu.StartKaraoke false", "wait 1");
         Assert.Contains("Selecciona un lugar para guardar y cargar canciones", first);
