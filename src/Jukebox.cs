@@ -624,6 +624,7 @@ public class Jukebox : MonoBehaviour
         {
             canIterateSongs = false;
             errorMessage = "No se pudo leer el archivo '" + clipName + "'";
+            callback(null);
 
             yield break;
         }
@@ -646,7 +647,7 @@ public class Jukebox : MonoBehaviour
         tmpSong.mainPath = path;
         corruptSongPath = path;
         currentSongInLoadFolderName = new DirectoryInfo(path).Name;
-        canIterateSongs = true;
+        bool canIterateSongs = true; //Each load keeps its own flag: the background song and a button may load at the same time.
 
         try
         {
@@ -724,12 +725,12 @@ public class Jukebox : MonoBehaviour
 
         if (File.Exists(path + "/instrumental.mp3"))
         {
-            yield return StartCoroutine(GetAudioFileAsync(path + "/instrumental.mp3", "instrumental.mp3", (aud) => { tmpSong.instrumentalTrack = aud; }));
+            yield return StartCoroutine(GetAudioFileAsync(path + "/instrumental.mp3", "instrumental.mp3", (aud) => { tmpSong.instrumentalTrack = aud; canIterateSongs &= aud != null; }));
         }
 
         if (File.Exists(path + "/song.mp3"))
         {
-            yield return StartCoroutine(GetAudioFileAsync(path + "/song.mp3", "song.mp3", (aud) => { tmpSong.song = aud; }));
+            yield return StartCoroutine(GetAudioFileAsync(path + "/song.mp3", "song.mp3", (aud) => { tmpSong.song = aud; canIterateSongs &= aud != null; }));
         }
         else
             tmpSong.song = tmpSong.instrumentalTrack;

@@ -218,6 +218,9 @@ public class MainMenu : MonoBehaviour
             // Cargar la música de fondo
             Jukebox.LoadSongFromPath(Jukebox.current.availableSongs[chosenRandomSong].mainPath, (Song song, string error) =>
             {
+                if (song == null)
+                    return;
+
                 AudioSourceManager.instrumental.PlaySong(song, true);
                 var interfaces = UniversalFunctions.FindInterface<ISongColorBinder>(true).ToList();
                 foreach (var interf in interfaces)

@@ -182,6 +182,7 @@ public class LibraryTests
 
         Assert.Equal("1 canción", Get<TextMeshProUGUI>(jukebox, "songsCountDisplay").text);
         Assert.Equal(SongState.Error, Buttons(scene)[0].CurrentState);
+        Assert.DoesNotContain(logs, l => l.type == LogType.Exception);
 
         jukebox.OpenCorruptSongFolder();
         Assert.Contains(("OpenURL: " + broken, LogType.Log), logs);
@@ -209,6 +210,13 @@ public class LibraryTests
 
         Assert.Equal(SongState.Loaded, Buttons(scene)[0].CurrentState);
         Assert.True(scene.music.AudioSource().isPlaying);
+
+        Song loaded = null;
+        string broken = AddSong(library, "Rota", Data("Rota", "Nadie"), cover: false);
+        Jukebox.LoadSongFromPath(library + "/" + name, (song, error) => loaded = song);
+        Jukebox.LoadSongFromPath(broken, (song, error) => { });
+        Engine.Run(1);
+        Assert.NotNull(loaded);
     }
 
     [Fact]
