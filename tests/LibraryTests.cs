@@ -205,7 +205,7 @@ public class LibraryTests
     public void LoadsTheSongThatPlaysInTheBackgroundAtTheSameTime()
     {
         string library = TempFolder(), name = System.Guid.NewGuid().ToString();
-        AddSong(library, name, Data(name, "Ana"));
+        string path = AddSong(library, name, Data(name, "Ana"));
         var scene = Start(library);
 
         Assert.Equal(SongState.Loaded, Buttons(scene)[0].CurrentState);
@@ -213,7 +213,7 @@ public class LibraryTests
 
         Song loaded = null;
         string broken = AddSong(library, "Rota", Data("Rota", "Nadie"), cover: false);
-        Jukebox.LoadSongFromPath(library + "/" + name, (song, error) => loaded = song);
+        Jukebox.LoadSongFromPath(path, (song, error) => loaded = song);
         Jukebox.LoadSongFromPath(broken, (song, error) => { });
         Engine.Run(1);
         Assert.NotNull(loaded);
