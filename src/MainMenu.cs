@@ -435,14 +435,14 @@ public class MainMenu : MonoBehaviour
     {
         try
         {
-            string songsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic) + @"/Grabaciones Karaoke";
+            string recordingsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic) + @"/Grabaciones Karaoke";
 
-            if (!Directory.Exists(songsFolder))
+            if (!Directory.Exists(recordingsFolder))
             {
-                Directory.CreateDirectory(songsFolder);
+                Directory.CreateDirectory(recordingsFolder);
             }
 
-            string path = $"{songsFolder}/{RemoveInvalidChars(Jukebox.current.GetCurrentSelectedSong().songName)} - {System.DateTime.Now.Day}-{System.DateTime.Now.Month}-{System.DateTime.Now.Year}" +
+            string path = $"{recordingsFolder}/{RemoveInvalidChars(Jukebox.current.GetCurrentSelectedSong().songName)} - {System.DateTime.Now.Day}-{System.DateTime.Now.Month}-{System.DateTime.Now.Year}" +
                             $"_{System.DateTime.Now.Hour}-{System.DateTime.Now.Minute}-{System.DateTime.Now.Second}.mp3";
 
             MP3Manager.SaveMP3(playbackSamples, freq, chann, samp, path, 128);
