@@ -145,11 +145,9 @@ public class Jukebox : MonoBehaviour
 
     public int GetSongIndexByBasicData(SongBasicData data)
     {
-        Song song = null;
         for (int i = 0; i < availableSongs.Count; i++)
         {
-            song = null;
-            song = availableSongs[i];
+            var song = availableSongs[i];
 
             if (data.songName == song.songName && data.artistName == song.artistName && data.albumName == song.albumName)
                 return i;
@@ -388,10 +386,9 @@ public class Jukebox : MonoBehaviour
 
                 if (File.Exists(songFolders[i] + "/cover.jpg"))
                 {
-                    Texture2D tex = null;
                     byte[] imgData = File.ReadAllBytes(songFolders[i] + "/cover.jpg");
 
-                    tex = new Texture2D(2, 2);
+                    Texture2D tex = new Texture2D(2, 2);
                     tex.LoadImage(imgData);
                     tmpSong.cover = tex;
                 }

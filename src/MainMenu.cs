@@ -170,7 +170,7 @@ public class MainMenu : MonoBehaviour
                     return;
 
                 AudioSourceManager.instrumental.PlaySong(song, true);
-                var interfaces = UniversalFunctions.FindInterface<ISongColorBinder>(true).ToList();
+                var interfaces = UniversalFunctions.FindInterface<ISongColorBinder>(true);
                 foreach (var interf in interfaces)
                 {
                     try
